@@ -1,0 +1,115 @@
+namespace DllBtnGrp
+{
+    internal class RCtrl : Utils.TRCtrl
+    {
+        public int EleCnt { get; private set; }
+        internal int gap_y;
+        internal int gap_x;
+        internal int rads; 
+
+        internal int row;
+        internal int col; 
+        public Rectangle rect;
+        Utils.TSensorDes sensorDes;
+        Font font;
+
+        public RCtrl()
+        {
+
+            Paint += new PaintEventHandler(RCtrl_Paint);
+        }
+
+        private void RCtrl_Paint(object? sender, PaintEventArgs e)
+        {
+            if (DesignMode)
+            {
+                return;
+            }
+            Graphics g = e.Graphics;
+            e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
+            e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+
+            if (sensorDes.CapMode == Utils.CapMode.Prox)
+            {
+                for (int i = 0; i < EleCnt; i++)
+                {
+
+                    Color refColor = Color.FromArgb(156, 156, 156);
+                    // Touch is tested after Prox so a touched element always shows the touch
+                    // colour.
+                    if (sensorDes.Elements[i].Prox)
+                    {
+                        refColor = Color.DodgerBlue;
+                    }
+                    if (sensorDes.Elements[i].Touch)
+                    {
+                        refColor = Color.FromArgb(0, 64, 150);
+                    }
+                    g.FillEllipse(new SolidBrush(refColor), rect.X + ((i + 1) * rads), gap_y - rads / 2, rads, rads);
+                }
+                return;
+            }
+            //matrix ==  TP
+            for (int i = 0; i < EleCnt; i++)
+            {
+                Color refColor = Color.FromArgb(156, 156, 156);
+                if (sensorDes.Elements[i].Prox)
+                {
+                    refColor = Color.DodgerBlue;
+                }
+                if (sensorDes.Elements[i].Touch)
+                {
+                    refColor = Color.FromArgb(0, 64, 150);
+                }
+                int rx = sensorDes.Elements[i].RX.Id;
+                int tx = sensorDes.Elements[i].TX.Id;
+                if (row > col)
+                {
+                    g.FillRectangle(new SolidBrush(refColor), rect.Left + ((rx + 1) * gap_x), rect.Top + ((tx * 2 + 1) * gap_y), rads, rads);
+                }
+                else
+                {
+                    g.FillRectangle(new SolidBrush(refColor), rect.Left + ((tx + 1) * gap_x), rect.Top + ((rx * 2 + 1) * gap_y), rads, rads);
+                }
+            }
+        }
+
+        internal void Reset(Utils.TSensorDes sensor)
+        {
+            sensorDes = sensor;
+            rect = ClientRectangle;
+            rect.Inflate(-2, -2);
+            EleCnt = sensorDes.Elements.Count;
+            font = new Font("Arial", 12);
+            if (sensor.CapMode == Utils.CapMode.Matrix)
+            {
+                col = sensorDes.ElecTrode.ColCount;
+                row = sensorDes.ElecTrode.RowCount;
+                // Matrix layout: column gaps reserve one extra cell on each side, and row gaps
+                // alternate cell and spacer with a spacer at both ends. With 3 columns, 4 rows and
+                // a 300x180 rect, gap_x is 60 and gap_y is 20.
+                gap_x = rect.Width / (col + 2);
+                gap_y = rect.Height / (row * 2 + 1);
+                if(row > col)
+                {
+                    gap_x = rect.Width / (row + 2);
+                    gap_y = rect.Height / (col * 2 + 1);
+                }
+                // Cells are square, sized by the tighter gap, so they fit both directions.
+                rads = Math.Min(gap_x, gap_y);
+
+            }
+            else
+            {
+                // At least 4 slots so a few elements are not drawn huge; a width of 300 with 6
+                // elements gives dots 37 wide.
+                gap_x = rect.Width / Math.Max(4, EleCnt + 2);
+                gap_y = rect.Height / 2;
+                rads = gap_x;
+            }
+            // Refresh repaints at once, so the new layout and states appear without waiting for
+            // another invalidate.
+            this.Refresh();
+        }
+    }
+}

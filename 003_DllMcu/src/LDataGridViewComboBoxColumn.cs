@@ -1,0 +1,10 @@
+namespace DllMcu;
+
+
+class LDataGridViewComboBoxColumn : DataGridViewColumn
+{
+  public LDataGridViewComboBoxColumn()
+  {
+
+  }
+}
