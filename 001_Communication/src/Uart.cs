@@ -20,7 +20,7 @@ namespace Communication
 		/// ReadTimeout bounds Read() to 100 ms; WriteTimeout gives Write 500 ms, and a timeout
 		/// there is only traced.
 		/// </summary>
-		private readonly SerialPort _serialPort = new() { ParityReplace = 0, ReadTimeout = 100, WriteTimeout = 500 };
+		private readonly SerialPort _serialPort = new() { ReadTimeout = 100, WriteTimeout = 500 };
 
 		public event Action PortClosed;
 
@@ -108,7 +108,7 @@ namespace Communication
 					// Reads at most the reported count and passes on only the bytes actually read.
 					int data_length = _serialPort.Read(buffer, 0, bytes);
                     if (data_length > 0)
-					    DataReceived?.Invoke(buffer[0..data_length]);
+					    DataReceived?.Invoke(buffer.Take(data_length).ToArray());
 				}
 			}
 			else

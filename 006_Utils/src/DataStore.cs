@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 namespace Utils
 {
-	public delegate void ChangeMsStateHandler(MeasureState state);
 	internal class DataStore<T>
 	{
 		// 当测量状态发生改变时产生的事件
