@@ -135,7 +135,7 @@ namespace TPCaps
 
         private void Port_PortOpened()//开始处理数据
         {
-            // One parse loop per open; it exits once the port leaves OPEN.
+            // One parse loop per open; it exits once the port leaves OPENED.
             Task.Run(() =>//启动数据更新线程
             {
                 ParseFrames();
@@ -148,7 +148,7 @@ namespace TPCaps
             {
                 // Sensors are removed only while the port is closed, so the sensor list is not
                 // changed while ParseFrames iterates it. Port must already be set.
-                if(Port!.State != State.OPEN)
+                if(Port!.State != State.OPENED)
                 {
                     foreach (ListViewItem item in SelectedItems)
                     {
@@ -237,7 +237,7 @@ namespace TPCaps
 
         private void ParseFrames()
         {
-            while (_port!.State == State.OPEN)
+            while (_port!.State == State.OPENED)
             {
                 if (frame_queue.TryDequeue(out var data))
                 {

@@ -126,7 +126,7 @@ namespace TPCaps
         }
         public static void Open()
         {
-            CheckSave();
+            if (CheckSave() == DialogResult.Cancel) return;
             using OpenFileDialog openFileDialog = new OpenFileDialog();
 
             if (AppContext.GetData("ProjectFile") is { } x)
@@ -193,6 +193,7 @@ namespace TPCaps
                         mcu!.ConvertCtrl.EleTransEnable = bool.Parse(reader.GetAttribute("EleTransEnable")!);
                         mcu.ConvertCtrl.SsrTransEnable = bool.Parse(reader.GetAttribute("SsrTransEnable")!);
                         mcu.ConvertCtrl.ActiveScanRate = int.Parse(reader.GetAttribute("ActiveScanRate")!);
+                        mcu.ConvertCtrl.SleepScanRate = int.Parse(reader.GetAttribute("SleepScanRate")!);
                         mcu.ConvertCtrl.InactiveTimeout = int.Parse(reader.GetAttribute("InactiveTimeout")!);
                         mcu.ConvertCtrl.SleepThreshold = ushort.Parse(reader.GetAttribute("SleepThreshold")!);
                         mcu.ConvertCtrl.SleepSliderWindowSize = ushort.Parse(reader.GetAttribute("SleepSliderWindowSize")!);
