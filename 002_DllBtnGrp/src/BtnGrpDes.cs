@@ -34,10 +34,10 @@ namespace DllBtnGrp
             PacketType type = (PacketType)bytes[0];
             switch (type)
             {
-                case PacketType.EColorLedCfg:
+                case PacketType.general:
                     Trace.WriteLine("general:" + BitConverter.ToString(bytes));
                     break;
-                case PacketType.ESensorStatusCfg:
+                case PacketType.sensor:
                     Trace.WriteLine("sensorDes:" + BitConverter.ToString(bytes));
                     // Every sensor on the link receives the same packets; byte 1 names the target
                     // sensor, so mismatches are dropped.
@@ -55,7 +55,7 @@ namespace DllBtnGrp
                         }
                     }
                     break;
-                case PacketType.EElementCfg:
+                case PacketType.element:
                     Trace.WriteLine("element:" + BitConverter.ToString(bytes));
                     if (bytes[1] == Id)
                     {
@@ -79,7 +79,7 @@ namespace DllBtnGrp
                         }
                     }
                     break;
-                case PacketType.ETrackpadCfg:
+                case PacketType.trackpad:
                     Trace.WriteLine("trackpad:" + BitConverter.ToString(bytes));
                     byte statusAllWheel = bytes[1];
                     break;
@@ -125,7 +125,7 @@ namespace DllBtnGrp
                 writer.WriteAttributeString("CapMode", CapMode.ToString());
                 // Row and column counts are written only in mutual mode, so readers must treat
                 // rxcnt and txcnt as optional.
-                if (CapMode == Utils.CapMode.EMutual)
+                if (CapMode == Utils.CapMode.MUTUAL)
                 {
                     writer.WriteAttributeString("rxcnt", ElecTrode.RowCount.ToString());
                     writer.WriteAttributeString("txcnt", ElecTrode.ColCount.ToString());
@@ -212,7 +212,7 @@ namespace DllBtnGrp
         }
 
 
-        public override ESenesorType Type => ESenesorType.Button;
+        public override ESenesorType Type => ESenesorType.BUTTON;
         private SensorStatus status;
         public override SensorStatus Status
         {

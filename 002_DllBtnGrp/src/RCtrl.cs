@@ -29,7 +29,7 @@ namespace DllBtnGrp
             e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
             e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
-            if (sensorDes.CapMode == Utils.CapMode.Prox)
+            if (sensorDes.CapMode == Utils.CapMode.SELF)
             {
                 for (int i = 0; i < EleCnt; i++)
                 {
@@ -49,7 +49,7 @@ namespace DllBtnGrp
                 }
                 return;
             }
-            //matrix ==  TP
+            //MUTUAL: one cell per RX x TX
             for (int i = 0; i < EleCnt; i++)
             {
                 Color refColor = Color.FromArgb(156, 156, 156);
@@ -81,11 +81,11 @@ namespace DllBtnGrp
             rect.Inflate(-2, -2);
             EleCnt = sensorDes.Elements.Count;
             font = new Font("Arial", 12);
-            if (sensor.CapMode == Utils.CapMode.Matrix)
+            if (sensor.CapMode == Utils.CapMode.MUTUAL)
             {
                 col = sensorDes.ElecTrode.ColCount;
                 row = sensorDes.ElecTrode.RowCount;
-                // Matrix layout: column gaps reserve one extra cell on each side, and row gaps
+                // MUTUAL layout: column gaps reserve one extra cell on each side, and row gaps
                 // alternate cell and spacer with a spacer at both ends. With 3 columns, 4 rows and
                 // a 300x180 rect, gap_x is 60 and gap_y is 20.
                 gap_x = rect.Width / (col + 2);

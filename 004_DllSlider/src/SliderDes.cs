@@ -11,7 +11,7 @@ namespace DllSlider
 {
     public class SliderDes : TSensorDes, ISlider
     {
-        public override ESenesorType Type => ESenesorType.ESenesorType_Slider;
+        public override ESenesorType Type => ESenesorType.SLIDER;
         public int Position { get; set; }
         
         public SliderDes(Byte eleCnt=4) : base(eleCnt)
@@ -24,7 +24,7 @@ namespace DllSlider
             switch((PacketType)bytes[0])
             {
                     #region iot_packet
-                case PacketType.ID_SLIDER_REPORT_DINAMIC1_VAL:
+                case PacketType.sensor:
                     if (bytes[1] == Id)
                     {
                         Byte position_start = bytes[2];
@@ -44,7 +44,7 @@ namespace DllSlider
                         }
                     }
                     break;
-                case PacketType.ID_SLIDER_REPORT_ELECTRODE_VAL:
+                case PacketType.element:
                     if (bytes[1] == Id)
                     {
                         Byte eleIndex = bytes[2];
@@ -68,14 +68,14 @@ namespace DllSlider
                 break;
                     #endregion
                 #region zephyr与trackpad通讯协议
-                case PacketType.TOUCH_STATUS:
+                case PacketType.trackpad:
                     Trace.WriteLine("trackpad:" + BitConverter.ToString(bytes));
                     break;
                 #endregion
                 #region 其他命令
                 // This case and every unlisted packet type read the sensor id from byte 2, not
                 // byte 1 as the slider reports do, and need at least 3 bytes.
-                case PacketType.SENSOR_WORMMODE_SET_GET:
+                case PacketType.general:
                 default:
                 Trace.WriteLine("other:" + BitConverter.ToString(bytes));
                     if (bytes[2] == Id)
@@ -111,9 +111,9 @@ namespace DllSlider
                 writer.WriteAttributeString("Id", Id.ToString());
                 writer.WriteAttributeString("EleCount", Elements.Count.ToString());
                 writer.WriteAttributeString("CapMode", CapMode.ToString());
-                // Row and column counts are written only in self-sensor mode; a reader must treat
+                // Row and column counts are written only in MUTUAL mode; a reader must treat
                 // them as optional.
-                if (CapMode == CapMode.SelfSensor)
+                if (CapMode == CapMode.MUTUAL)
                 {
                     writer.WriteAttributeString("rxcnt", ElecTrode.RowCount.ToString());
                     writer.WriteAttributeString("txcnt", ElecTrode.ColCount.ToString());

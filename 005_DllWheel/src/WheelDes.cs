@@ -8,7 +8,7 @@ namespace DllWheel
 {
     public class WheelDes:TSensorDes, IRange
     {
-        public override ESenesorType Type => ESenesorType.Wheel;
+        public override ESenesorType Type => ESenesorType.WHEEL;
         public int Position { get; set; }
         public WheelDes(byte eleCnt =4):base(eleCnt) { 
             Title=string.Format($"WHL{Id}");
@@ -24,7 +24,7 @@ namespace DllWheel
             PacketType packType = (PacketType)bytes[0];
             switch (packType)
             {
-                case PacketType.PckTypeProxTouchStatus:
+                case PacketType.sensor:
                     if (bytes[1] == Id)
                     {
                         byte lsb = bytes[2];
@@ -47,7 +47,7 @@ namespace DllWheel
                         }
                     }
                     break;
-                case PacketType.PckTypeRawData:
+                case PacketType.element:
                     if (bytes[1] == Id)
                     {
                         byte index = bytes[2];
@@ -69,7 +69,7 @@ namespace DllWheel
                         }
                     }
                     break;
-                case PacketType.PckTypeDistanceRecal:
+                case PacketType.trackpad:
                     byte recalNotify = bytes[1];
                     break;
                 default:
@@ -106,9 +106,9 @@ namespace DllWheel
                 writer.WriteAttributeString("Id", Id.ToString());
                 writer.WriteAttributeString("EleCount", Elements.Count.ToString());
                 writer.WriteAttributeString("CapMode", CapMode.ToString());
-                // Row and column counts are written only in ModeLab, so a reader must treat rxcnt
-                // and txcnt as optional.
-                if (CapMode == CapMode.ModeLab)
+                // Row and column counts are written only in MUTUAL mode, so a reader must treat
+                // rxcnt and txcnt as optional.
+                if (CapMode == CapMode.MUTUAL)
                 {
                     writer.WriteAttributeString("rxcnt", ElecTrode.RowCount.ToString());
                     writer.WriteAttributeString("txcnt", ElecTrode.ColCount.ToString());
