@@ -62,8 +62,8 @@ namespace Tests
             {
                 port.Close();
                 port.ComRcvDataHandler -= onData;
+                Thread.Sleep(300);
                 port.uart.PortName = oldName;
-                Thread.Sleep(200);
             }
         }
     }

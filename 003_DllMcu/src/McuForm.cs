@@ -171,7 +171,7 @@ public class McuDes : TMcuBase, IBufReader
     var b = bytes[0];
 
     // Packets whose type byte is 16 or lower are ignored; only larger type values reach the form.
-    if ((PacketType)b == PacketType.None || (int)b <= 16)
+    if ((PacketType)b == PacketType.sensor || (int)b <= 16)
       return;
 
     form.ReFreshParam(bytes);

@@ -17,7 +17,7 @@ namespace TPCaps
         private readonly MenuStrip menu = new();
         private readonly ToolStrip tools = new();
         private readonly StatusStrip status = new();
-        private readonly SplitContainer split = new() { Dock = DockStyle.Fill, SplitterDistance = 260 };
+        private readonly SplitContainer split = new() { Dock = DockStyle.Fill };
         internal readonly TListView sensorList = new()
         {
             Dock = DockStyle.Fill,
@@ -81,6 +81,7 @@ namespace TPCaps
             Controls.Add(menu);
             Controls.Add(status);
             MainMenuStrip = menu;
+            Load += (s, e) => split.SplitterDistance = 300;
 
             FormClosing += (s, e) =>
             {

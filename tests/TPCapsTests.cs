@@ -1,0 +1,133 @@
+using System.Reflection;
+using System.Xml;
+using Communication;
+using DllBtnGrp;
+using DllMcu;
+using DllSlider;
+using TPCaps;
+using Utils;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("ui")]
+    public class TPCapsTests : IDisposable
+    {
+        private static readonly TApp app = NewApp();
+
+        private static TApp NewApp()
+        {
+            var a = (TApp)Activator.CreateInstance(typeof(TApp), true)!;
+            a.Form.Show();
+            return a;
+        }
+
+        public void Dispose()
+        {
+            app.ClearSensors();
+            TProjectMgr.IsDirty = false;
+        }
+
+        [Fact]
+        public void ToolbarButtonListsTheSensorAndGrowsTheMcuElements()
+        {
+            int before = McuDes.Mcu.Elements.Count;
+            BtnGrpDes.Button.PerformClick();
+            var item = Assert.Single(app.Form.sensorList.Items.Cast<ListViewItem>());
+            var sensor = Assert.IsType<BtnGrpDes>(item.Tag);
+            Assert.Contains(sensor, TSensorMgr.Sensors);
+            Assert.Equal(before + 4, McuDes.Mcu.Elements.Count);
+            Assert.True(TProjectMgr.IsDirty);
+        }
+
+        [Fact]
+        public void DeleteKeyRemovesTheSelectedSensorWhileThePortIsClosed()
+        {
+            var sensor = new SliderDes();
+            app.addSensor(sensor);
+            var list = app.Form.sensorList;
+            list.Items[0].Selected = true;
+            typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(list, new object[] { new KeyEventArgs(Keys.Delete) });
+            Assert.Empty(list.Items);
+            Assert.DoesNotContain(sensor, TSensorMgr.Sensors);
+            Assert.True(sensor.baseForm!.IsDisposed);
+        }
+
+        [Fact]
+        public void SavedProjectLoadsBackWhole()
+        {
+            var mcu = McuDes.Mcu;
+            var device = DeviceMgr.Devices.Values.Last();
+            mcu.Reset(device);
+            var btn = new BtnGrpDes(6);
+            app.addSensor(btn);
+            btn.Reset(6, CapMode.MUTUAL, 3, 2);
+            btn.Elements[4].TouchThreshold = 321;
+            btn.Tune.TouchdinThrold = 12;
+            var slider = new SliderDes();
+            app.addSensor(slider);
+            slider.Tune.Range.DesiredResolution = 512;
+            TSensorMgr.OnPortBound(mcu.Ports[5], btn.TXMgr.Get(1));
+            TSensorMgr.OnPortBound(mcu.Ports[2], slider.RXMgr.Get(3));
+            mcu.CodeGen.Uart = "2";
+            mcu.CodeGen.Timer = "TIMER3";
+            mcu.ConvertCtrl.ActiveScanRate = 50;
+            mcu.ConvertCtrl.SleepScanRate = 3;
+            string file = Path.GetTempFileName();
+            TProjectMgr.CurrentFile = file;
+            TProjectMgr.Save();
+
+            app.ClearSensors();
+            mcu.Reset(DeviceMgr.Devices.Values.First());
+            mcu.ConvertCtrl.Reset();
+            mcu.CodeGen.Uart = "NONE";
+            var createDevices = typeof(TProjectMgr).GetMethod("CreateDevices", BindingFlags.NonPublic | BindingFlags.Static)!;
+            using (var reader = XmlReader.Create(file))
+                while (reader.Read())
+                    if (reader.Name == "Device" && reader.NodeType == XmlNodeType.Element)
+                        createDevices.Invoke(null, new object?[] { reader.GetAttribute("type"), reader });
+            File.Delete(file);
+
+            Assert.Equal(device, mcu.Device);
+            Assert.Equal(("2", "TIMER3", 50, 3), (mcu.CodeGen.Uart, mcu.CodeGen.Timer, mcu.ConvertCtrl.ActiveScanRate, mcu.ConvertCtrl.SleepScanRate));
+            Assert.Equal(2, TSensorMgr.Sensors.Count);
+            var btn2 = Assert.IsType<BtnGrpDes>(TSensorMgr.Sensors[0]);
+            Assert.Equal((CapMode.MUTUAL, 3, 2, 6), (btn2.CapMode, btn2.ElecTrode.RowCount, btn2.ElecTrode.ColCount, btn2.Elements.Count));
+            Assert.Equal((2, 0), (btn2.Elements[4].RX.Id, btn2.Elements[4].TX!.Id));
+            Assert.Equal(321u, btn2.Elements[4].TouchThreshold);
+            Assert.Equal((short)12, btn2.Tune.TouchdinThrold);
+            var slider2 = Assert.IsType<SliderDes>(TSensorMgr.Sensors[1]);
+            Assert.Equal(512, slider2.Tune.Range.DesiredResolution);
+            Assert.Same(btn2.TXMgr.Get(1), mcu.Ports[5].ConnectedX);
+            Assert.Same(mcu.Ports[2], slider2.RXMgr.Get(3).ConnectedPort);
+            Assert.False(btn2.IsDirty || slider2.IsDirty || TProjectMgr.IsDirty);
+        }
+
+        [Fact]
+        public void LiveFramesFromTheBoardReachTheListedSensor()
+        {
+            using var board = new Board("0:4");
+            var sensor = new BtnGrpDes();
+            app.addSensor(sensor);
+            Assert.Equal(0, sensor.Id);
+            var port = CommPort.Singleton;
+            string oldName = port.uart.PortName;
+            port.uart.PortName = board.Link;
+            try
+            {
+                port.Open();
+                Thread.Sleep(1000);
+                Assert.All(sensor.Elements, e => Assert.Equal(500, e.BaseLine));
+                Assert.Contains(sensor.Elements, e => e.Count != 0 && e.Count != 500);
+                Assert.True(sensor.Status.ProximityFlag);
+            }
+            finally
+            {
+                port.Close();
+                Thread.Sleep(300);
+                port.uart.PortName = oldName;
+            }
+        }
+    }
+}
