@@ -195,7 +195,9 @@ public class McuForm : UserControl
     if (updating || e.RowIndex < 0 || e.ColumnIndex != 1)
       return;
     var port = (Port)grid.Rows[e.RowIndex].Tag;
-    if (grid[1, e.RowIndex].Value is TChannel x)
+    // Mono's combo cell hands back the chosen item's text, so it is matched to the channel by name.
+    var v = grid[1, e.RowIndex].Value;
+    if ((v as TChannel ?? colX.Items.OfType<TChannel>().FirstOrDefault(c => c.ToString() == v as string)) is { } x)
       PortBound?.Invoke(port, x);
     else
       PortUnbind?.Invoke(port);

@@ -12,6 +12,9 @@ namespace Utils
         public TXForm(TSensorDes sensorDs)
         {
             this.InitializeComponent();
+            // Mono's grid ends its edit when the form's BindingContext is first made, which the
+            // first combo edit would do; it is made here, before any edit begins.
+            _ = this.BindingContext;
             this.sensorDes = sensorDs;
             this.InitPortConCfg();
             this.txGrid.Click += this.CfgGrid_Click;

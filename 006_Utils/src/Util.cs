@@ -12,6 +12,14 @@ namespace Utils
     /// </summary>
     class TXCell : DataGridViewComboBoxCell
     {
+        public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
+        {
+            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+            // Mono's combo editor starts with nothing chosen; the cell's element is chosen in it, so
+            // an edit that ends before a pick commits the element the cell already held.
+            if (DataGridView.EditingControl is ComboBox box) box.SelectedItem = GetValue(rowIndex);
+        }
+
         public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
         {
             string s = formattedValue as string;
