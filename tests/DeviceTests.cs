@@ -48,6 +48,9 @@ namespace Tests
             {
                 port.Open();
                 Assert.Equal(State.OPENED, port.State);
+                Assert.False(port.MenuItem.DropDownItems[0].Enabled);
+                Assert.True(port.MenuItem.DropDownItems[1].Enabled);
+                Assert.EndsWith("is opened ", port.StatusLabel.Text);
                 port.Write(CmdParam.Collect(EParam.TouchDbInThreshold, 3, CmdParam.ExType.WRITE, BitConverter.GetBytes(0x1255)));
                 Thread.Sleep(200);
                 port.Write(CmdParam.Collect(EParam.TouchDbInThreshold, 3, CmdParam.ExType.READ, new byte[4]));
@@ -57,6 +60,9 @@ namespace Tests
                 Assert.Contains("55-AA-0A-01-03-01-", hex);
                 Assert.Contains("55-AA-08-00-03-", hex);
                 Assert.Contains("55-AA-09-85-00-03-55-12-00-00-", hex);
+                port.MenuItem.DropDownItems[1].PerformClick();
+                Assert.True(port.MenuItem.DropDownItems[0].Enabled);
+                Assert.EndsWith("is closed ", port.StatusLabel.Text);
             }
             finally
             {

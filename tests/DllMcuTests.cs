@@ -28,7 +28,8 @@ namespace Tests
                 Assert.Equal(mcu.Ports.Count, grid.Rows.Count);
 
                 var rx = s.RXMgr.RXs[1]!;
-                grid[1, 3].Value = rx;
+                // Mono's combo cell hands back the chosen item's text.
+                grid[1, 3].Value = rx.ToString();
                 Assert.Same(rx, mcu.Ports[3].ConnectedX);
                 Assert.Same(mcu.Ports[3], rx.ConnectedPort);
 

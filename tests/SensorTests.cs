@@ -115,6 +115,15 @@ namespace Tests
                 Assert.Equal(3, grid.Columns.Count);
                 Assert.Equal(3, grid.Rows.Count);
                 Assert.Same(sensor.Elements[3], grid.Rows[1].Cells[2].Value);
+
+                // Choosing E5 in the cell of E0 swaps the two elements' RX/TX.
+                tx.Show();
+                grid.CurrentCell = grid.Rows[0].Cells[1];
+                grid.BeginEdit(false);
+                ((ComboBox)grid.EditingControl).SelectedItem = sensor.Elements[5];
+                grid.EndEdit();
+                Assert.Equal((2, 1, 0, 0), (sensor.Elements[0].RX.Id, sensor.Elements[0].TX!.Id, sensor.Elements[5].RX.Id, sensor.Elements[5].TX!.Id));
+                Assert.Same(sensor.Elements[0], grid.Rows[2].Cells[2].Value);
             }
             finally
             {

@@ -105,6 +105,17 @@ namespace Tests
         }
 
         [Fact]
+        public void DataGetterUnstuffs55AndReportsEachFrameWhenTheNextByteArrives()
+        {
+            var getter = new TListView.DataGetter();
+            var frames = new List<string>();
+            getter.DataGot += f => frames.Add(BitConverter.ToString(f));
+            getter.Get(new byte[] { 0x07, 0x55, 0xAA, 0x03, 0x11, 0x55, 0x55 });
+            getter.Get(new byte[] { 0x22, 0x55, 0xAA, 0x02, 0x01, 0x02, 0x00 });
+            Assert.Equal(new[] { "03-11-55-22", "02-01-02" }, frames);
+        }
+
+        [Fact]
         public void LiveFramesFromTheBoardReachTheListedSensor()
         {
             using var board = new Board("0:4");
