@@ -13,7 +13,6 @@ namespace TPCaps
     /// </summary>
     public class MainForm : Form
     {
-        private readonly TApp app;
         private readonly MenuStrip menu = new();
         private readonly ToolStrip tools = new();
         private readonly StatusStrip status = new();
@@ -28,7 +27,6 @@ namespace TPCaps
 
         public MainForm(TApp app)
         {
-            this.app = app;
             Text = "TPCaps";
             ClientSize = new Size(1200, 720);
 
