@@ -86,6 +86,27 @@ namespace Tests
         }
 
         [Fact]
+        public void AnUpdateBeforeTheViewsWereLaidOutRedrawsNothing()
+        {
+            var sensor = new DllBtnGrp.BtnGrpDes(4);
+            TSensorMgr.AddSensor(sensor);
+            try
+            {
+                // The handle exists, as while Show makes it, but the views were never Reset.
+                var form = sensor.baseForm!;
+                _ = form.Handle;
+                form.UpdateUI();
+                form.Show();
+                form.UpdateUI();
+            }
+            finally
+            {
+                sensor.baseForm!.Dispose();
+                TSensorMgr.Clear();
+            }
+        }
+
+        [Fact]
         public void LayoutAppliedInTheWindowReachesElementsAndTXForm()
         {
             var sensor = new DllBtnGrp.BtnGrpDes(4);

@@ -79,6 +79,8 @@ namespace Utils
         private readonly DataStore<int[]> store = new();
         private volatile MeasureState msState = MeasureState.IDLE;
         private bool filling;
+        private bool viewsReset;
+        private readonly Thread uiThread = Thread.CurrentThread;
 
         protected TSensorForm(TSensorDes sensor)
         {
@@ -206,7 +208,7 @@ namespace Utils
 
         /// <summary>
         /// Called on the receive thread after each status frame: logs, samples for SNR, and has
-        /// the views redrawn on the UI thread.
+        /// the views redrawn on the UI thread once they were first laid out.
         /// </summary>
         public void UpdateUI()
         {
@@ -215,7 +217,7 @@ namespace Utils
                 store.AddSig(sensor.Elements.Select(e => Math.Abs(e.Count - e.BaseLine)).ToArray());
             else if (msState == MeasureState.CAP_NOISE)
                 store.AddNoise(sensor.Elements.Select(e => (int)e.Count).ToArray());
-            OnUi(RefreshViews);
+            OnUi(() => { if (viewsReset) RefreshViews(); });
         }
 
         /// <summary>
@@ -269,6 +271,7 @@ namespace Utils
             ShowParams();
             ShowStatus();
             ResetViews();
+            viewsReset = true;
         }
 
         protected override void OnSizeChanged(EventArgs e)
@@ -395,12 +398,13 @@ namespace Utils
 
         /// <summary>
         /// Runs a display update on the UI thread; before the window exists there is nothing to
-        /// show, the model alone holds the data.
+        /// show, the model alone holds the data. The thread is compared itself: under Mono,
+        /// InvokeRequired can answer false on another thread while the handle is being made.
         /// </summary>
         private void OnUi(Action action)
         {
             if (!IsHandleCreated || IsDisposed) return;
-            if (InvokeRequired) BeginInvoke(action);
+            if (Thread.CurrentThread != uiThread) BeginInvoke(action);
             else action();
         }
 
