@@ -44,6 +44,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ChoosingAnotherDeviceUnbindsTheChannelsSoSaveWritesNoPort()
+        {
+            var mcu = McuDes.Mcu;
+            var first = mcu.Device;
+            try
+            {
+                var s = new DllBtnGrp.BtnGrpDes(2);
+                TSensorMgr.AddSensor(s);
+                var rx = s.RXMgr.RXs[0]!;
+                TSensorMgr.OnPortBound(mcu.Ports[2], rx);
+                Assert.Contains("portid=\"2\"", s.Serialize().ToString());
+
+                mcu.Reset(DeviceMgr.Devices.Values.Last(d => d != first));
+                Assert.Null(rx.ConnectedPort);
+                Assert.DoesNotContain("portid", s.Serialize().ToString());
+            }
+            finally
+            {
+                mcu.Reset(first);
+                TSensorMgr.Clear();
+            }
+        }
+
+        [Fact]
         public void GenerateWritesHeaderAndSourceForTwoSensors()
         {
             var mcu = McuDes.Mcu;

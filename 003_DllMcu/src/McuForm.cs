@@ -280,7 +280,7 @@ public class McuDes : TMcuBase, IBufReader
   {
     elements.Clear();
     foreach (var item in Ports)
-      item.ConnectedX = null;
+      TSensorMgr.OnPortUnbind(item);
     form?.ResetCtrls();
   }
   #endregion
