@@ -51,6 +51,15 @@ public class McuForm : UserControl
       if (grid.IsCurrentCellDirty)
         grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
     };
+    // Mono marks the cell dirty for a keyboard choice only; a mouse choice is committed here.
+    grid.EditingControlShowing += (s, e) =>
+    {
+      if (e.Control is ComboBox cb)
+      {
+        cb.SelectionChangeCommitted -= Choice_Committed;
+        cb.SelectionChangeCommitted += Choice_Committed;
+      }
+    };
     grid.CellValueChanged += Grid_CellValueChanged;
     grid.DataError += (s, e) => e.ThrowException = false;
 
@@ -188,6 +197,11 @@ public class McuForm : UserControl
       row.Cells[1].Value = x != null && colX.Items.Contains(x) ? x : "";
     }
     updating = false;
+  }
+
+  void Choice_Committed(object sender, EventArgs e)
+  {
+    grid.EndEdit();
   }
 
   void Grid_CellValueChanged(object sender, DataGridViewCellEventArgs e)
