@@ -6,29 +6,10 @@ namespace DllProx
     /// <summary>
     /// The proximity sensor's window: its disc, the bar chart and the plot.
     /// </summary>
-    public class TForm : TSensorForm
+    public class TForm : TPlotForm
     {
-        private readonly TProxCtrl rCtrl = new();
-        private readonly TLPlotControl plot = new();
-        private readonly TLBarControl bar = new();
+        public TForm(TSensorDes sensor) : this(sensor, new TProxCtrl()) { }
 
-        public TForm(TSensorDes sensor) : base(sensor)
-        {
-            AddViews(rCtrl, bar, plot);
-        }
-
-        protected override void ResetViews()
-        {
-            rCtrl.Reset(sensor);
-            plot.Reset(sensor.Elements);
-            bar.Reset(sensor.Elements);
-        }
-
-        protected override void RefreshViews()
-        {
-            rCtrl.Refresh();
-            plot.RePlot();
-            bar.RePlot();
-        }
+        private TForm(TSensorDes sensor, TProxCtrl view) : base(sensor, view, view.Reset) { }
     }
 }
