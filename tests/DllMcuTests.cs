@@ -1,4 +1,3 @@
-using System.Text;
 using System.Text.RegularExpressions;
 using DllMcu;
 using Utils;
@@ -9,13 +8,6 @@ namespace Tests
     [Collection("ui")]
     public class DllMcuTests
     {
-        private class FakeSensor(byte eleCnt) : TSensorDes(eleCnt)
-        {
-            public override ESenesorType Type => ESenesorType.BUTTON;
-            public override void ParseData(byte[] bytes) { }
-            public override StringBuilder Serialize() => new();
-        }
-
         [Fact]
         public void ChoosingAChannelInTheBindTableLinksPortAndRemovingTheSensorUnbindsIt()
         {

@@ -4,20 +4,24 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// A sensor with no parsing or saving of its own, for the tests of the shared model.
+    /// </summary>
+    internal class FakeSensor(byte eleCnt) : TSensorDes(eleCnt)
+    {
+        public override ESenesorType Type => ESenesorType.BUTTON;
+        public override void ParseData(byte[] bytes) { }
+        public override StringBuilder Serialize() => new();
+    }
+
     [Collection("ui")]
     public class UtilsTests
     {
-        private class Sensor(byte eleCnt) : TSensorDes(eleCnt)
-        {
-            public override ESenesorType Type => ESenesorType.BUTTON;
-            public override void ParseData(byte[] bytes) { }
-            public override StringBuilder Serialize() => new();
-        }
 
         [Fact]
         public void SelfLayoutPutsEachElementOnItsOwnRxAndMutualResetFillsTheGrid()
         {
-            var s = new Sensor(5);
+            var s = new FakeSensor(5);
             Assert.Equal(5, s.Elements.Select(e => e.RX.Id).Distinct().Count());
             Assert.All(s.Elements, e => Assert.Null(e.TX));
 
@@ -42,7 +46,7 @@ namespace Tests
         [Fact]
         public void BindingLinksBothSidesAndRebindingOrUnbindingDropsTheOldLink()
         {
-            var s = new Sensor(2);
+            var s = new FakeSensor(2);
             IDAllocator.Recycle(s.Id);
             Port p1 = new(1), p2 = new(2);
             var rx = s.RXMgr.Get(0);
@@ -65,11 +69,11 @@ namespace Tests
         [Fact]
         public void ClearHandsTheIdsBack()
         {
-            TSensorMgr.AddSensor(new Sensor(1));
-            TSensorMgr.AddSensor(new Sensor(1));
+            TSensorMgr.AddSensor(new FakeSensor(1));
+            TSensorMgr.AddSensor(new FakeSensor(1));
             TSensorMgr.Clear();
             Assert.Empty(TSensorMgr.Sensors);
-            var next = new Sensor(1);
+            var next = new FakeSensor(1);
             IDAllocator.Recycle(next.Id);
             Assert.Equal(0, next.Id);
         }
@@ -77,7 +81,7 @@ namespace Tests
         [Fact]
         public void DataLogWritesOneRowPerElementWithTheThresholdLevels()
         {
-            var s = new Sensor(2) { Title = "LOGTEST" };
+            var s = new FakeSensor(2) { Title = "LOGTEST" };
             IDAllocator.Recycle(s.Id);
             s.Elements[1].BaseLine = 500;
             s.Elements[1].Count = 720;
