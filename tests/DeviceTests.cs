@@ -72,5 +72,27 @@ namespace Tests
                 port.uart.PortName = oldName;
             }
         }
+
+        [Fact]
+        public void ASlowDataHandlerIsNeverEnteredTwiceAtOnce()
+        {
+            using var board = new Board("0:4");
+            var uart = (Uart)Activator.CreateInstance(typeof(Uart), true)!;
+            uart.PortName = board.Link;
+            int inside = 0, most = 0, calls = 0;
+            uart.DataReceived = bytes =>
+            {
+                most = Math.Max(most, Interlocked.Increment(ref inside));
+                Thread.Sleep(100);
+                calls++;
+                Interlocked.Decrement(ref inside);
+            };
+            uart.Open();
+            Thread.Sleep(1000);
+            uart.Close();
+            Thread.Sleep(300);
+            Assert.True(calls > 1);
+            Assert.Equal(1, most);
+        }
     }
 }

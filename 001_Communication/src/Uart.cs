@@ -98,26 +98,33 @@ namespace Communication
 
 		private void Timer_Elapsed(object sender, ElapsedEventArgs e)
 		{
-			if (_serialPort.IsOpen)
+			// A tick that finds the previous one still running is skipped, so the port is read
+			// by one tick at a time and the data is handed on in order.
+			if (!System.Threading.Monitor.TryEnter(timer)) return;
+			try
 			{
-				int bytes = _serialPort.BytesToRead;
-
-				if (bytes > 0)
+				if (_serialPort.IsOpen)
 				{
-					byte[] buffer = new byte[bytes];
-					// Reads at most the reported count and passes on only the bytes actually read.
-					int data_length = _serialPort.Read(buffer, 0, bytes);
-                    if (data_length > 0)
-					    DataReceived?.Invoke(buffer.Take(data_length).ToArray());
+					int bytes = _serialPort.BytesToRead;
+
+					if (bytes > 0)
+					{
+						byte[] buffer = new byte[bytes];
+						// Reads at most the reported count and passes on only the bytes actually read.
+						int data_length = _serialPort.Read(buffer, 0, bytes);
+	                    if (data_length > 0)
+						    DataReceived?.Invoke(buffer.Take(data_length).ToArray());
+					}
+				}
+				else
+				{
+					// The first tick that finds the port closed stops polling and raises PortClosed
+					// once; this also happens when Open started the timer but the port failed to open.
+					timer.Stop();
+					PortClosed?.Invoke();
 				}
 			}
-			else
-			{
-				// The first tick that finds the port closed stops polling and raises PortClosed
-				// once; this also happens when Open started the timer but the port failed to open.
-				timer.Stop();
-				PortClosed?.Invoke();
-			}
+			finally { System.Threading.Monitor.Exit(timer); }
 		}
 
 		private void LoadConfig()
@@ -154,10 +161,10 @@ namespace Communication
 
 		public void Open()
 		{
-			// The timer starts before the port opens; if Open throws, the next tick raises
-			// PortClosed.
-			timer.Start();
-			_serialPort.Open();
+			// The timer starts once Open has returned, however long that takes; if Open throws,
+			// the next tick raises PortClosed.
+			try { _serialPort.Open(); }
+			finally { timer.Start(); }
 		}
 
 		public void Close()
