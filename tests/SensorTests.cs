@@ -107,6 +107,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SliderViewPaintsBeforeResetOrWithAnotherSensor()
+        {
+            using var view = new DllSlider.RCtrl { Size = new Size(300, 120) };
+            using var bmp = new Bitmap(300, 120);
+            view.DrawToBitmap(bmp, new Rectangle(0, 0, 300, 120));
+            view.Reset(null);
+            view.DrawToBitmap(bmp, new Rectangle(0, 0, 300, 120));
+        }
+
+        [Fact]
         public void LayoutAppliedInTheWindowReachesElementsAndTXForm()
         {
             var sensor = new DllBtnGrp.BtnGrpDes(4);

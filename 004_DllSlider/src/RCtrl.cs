@@ -20,8 +20,9 @@ internal class RCtrl : TRCtrl
 
     private void RCtrl_Paint(object? sender, PaintEventArgs e)
     {
-        // Skipped in the designer because sliderDes is only set by Reset.
-        if (this.DesignMode)
+        // Skipped in the designer and before Reset is given a slider, because sliderDes and the
+        // font are only set by Reset.
+        if (this.DesignMode || sliderDes == null)
             return;
         var g = e.Graphics;
         e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
@@ -76,6 +77,8 @@ internal class RCtrl : TRCtrl
         // changes size.
         this.rect = this.ClientRectangle;
         rect.Inflate(-2, -2);
+        font?.Dispose();
+        fmt?.Dispose();
         this.font = new Font("Arial", 12);
         this.fmt = new StringFormat() { Alignment = StringAlignment.Center };
         this.h_d3 = this.rect.Height / 3;
