@@ -52,6 +52,27 @@ namespace Tests
         }
 
         [Fact]
+        public void BaselineUncheckedBeforeResetStaysHiddenAfterIt()
+        {
+            using var form = new Form { Size = new Size(900, 600) };
+            var bar = new TLBarControl { Dock = DockStyle.Fill };
+            form.Controls.Add(bar);
+            form.Show();
+            var baseline = (CheckBox)bar.Controls.Find("cb_baseline", true).Single();
+            baseline.CheckState = CheckState.Unchecked;
+            bar.Reset(Elements());
+            bar.RePlot();
+            Application.DoEvents();
+            using (var bmp = Snapshot(bar))
+                Assert.Empty(Pixels(bmp, Color.Green));
+            baseline.CheckState = CheckState.Checked;
+            bar.RePlot();
+            Application.DoEvents();
+            using (var bmp = Snapshot(bar))
+                Assert.NotEmpty(Pixels(bmp, Color.Green));
+        }
+
+        [Fact]
         public void PlotControlDrawsNewestCountAndBaselineAtTheRight()
         {
             using var form = new Form { Size = new Size(1000, 500) };

@@ -7,8 +7,8 @@ namespace LScottPlot
     public partial class TLBarControl : UserControl
     {
         /// <summary>
-        /// Null until Reset runs, so Reset must be called before any check box is toggled or RePlot
-        /// is called.
+        /// Null until Reset runs, so Reset must be called before RePlot; a check box toggled before
+        /// that takes effect at Reset.
         /// </summary>
         LScottPlot.LBar.TSensorBar sensorBar;
         private FormsPlot formsPlot1;
@@ -40,23 +40,23 @@ namespace LScottPlot
             cb_touch.Checked = true;
             cb_count.CheckStateChanged += (sender, e) => 
             {
-                sensorBar.DrawCount = cb_count.Checked;
+                sensorBar?.DrawCount = cb_count.Checked;
             };
             cb_baseline.CheckStateChanged += (sender, e) => 
             {
-                sensorBar.DrawBaseLine = cb_baseline.Checked;
+                sensorBar?.DrawBaseLine = cb_baseline.Checked;
             };
             cb_delta.CheckStateChanged += (sender, e) => 
             {
-                sensorBar.DrawDelta = cb_delta.Checked;
+                sensorBar?.DrawDelta = cb_delta.Checked;
             };
             cb_prox.CheckStateChanged += (sender, e) => 
             {
-                sensorBar.DrawProx = cb_prox.Checked;
+                sensorBar?.DrawProx = cb_prox.Checked;
             };
             cb_touch.CheckStateChanged += (sender, e) => 
             {
-                sensorBar.DrawTouch = cb_touch.Checked;
+                sensorBar?.DrawTouch = cb_touch.Checked;
             };
         }
         public void Reset(List<TElement> elements)
@@ -64,7 +64,11 @@ namespace LScottPlot
             Elements = elements;
             formsPlot1.Plot.Clear();                        //全部清除
             // sensorBar 是要显示的内容，需要时可用此类进行部分内容的更载
-            sensorBar = new LScottPlot.LBar.TSensorBar(elements);
+            sensorBar = new LScottPlot.LBar.TSensorBar(elements)
+            {
+                DrawCount = cb_count.Checked, DrawBaseLine = cb_baseline.Checked, DrawDelta = cb_delta.Checked,
+                DrawProx = cb_prox.Checked, DrawTouch = cb_touch.Checked,
+            };
             formsPlot1.Plot.Add(sensorBar);                //设置重置
 
             // The X range is at least -1 to 4, so a few bars stay narrow: 2 elements give -1..4,

@@ -165,6 +165,7 @@ namespace LScottPlot.LPlot
     public class TLOptionTree : TreeView
     {
         private List<TLineGroup> lineGroups; //记录画的线组
+        private readonly Font nodeFont = new Font("Arial", 10, FontStyle.Bold);
 
         public TLOptionTree()
         {
@@ -240,7 +241,7 @@ namespace LScottPlot.LPlot
                         n.Checked = true;
                         n.ForeColor = ((TLine)n.Tag).Color;
                         // Each line node gets its line's colour, so the tree doubles as a legend.
-                        n.NodeFont = new Font("Arial", 10, FontStyle.Bold);
+                        n.NodeFont = nodeFont;
                     }
                 }
                 EndUpdate();
