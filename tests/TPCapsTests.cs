@@ -104,6 +104,45 @@ namespace Tests
             Assert.False(btn2.IsDirty || slider2.IsDirty || TProjectMgr.IsDirty);
         }
 
+        /// <summary>
+        /// Runs the call while a UI timer answers each dialog that opens, by its title, and
+        /// returns the titles seen in order.
+        /// </summary>
+        private static List<string> Answering(Dictionary<string, DialogResult> answers, Action call)
+        {
+            var seen = new List<string>();
+            using var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (answers.TryGetValue(f.Text, out var answer) && f.Modal)
+                    {
+                        seen.Add(f.Text);
+                        f.DialogResult = answer;
+                    }
+            };
+            timer.Start();
+            call();
+            return seen;
+        }
+
+        [Fact]
+        public void CancelledPromptOrSaveAsKeepsTheSensors()
+        {
+            app.addSensor(new SliderDes());
+            TProjectMgr.IsDirty = true;
+            TProjectMgr.CurrentFile = null;
+            var answers = new Dictionary<string, DialogResult> { ["Save"] = DialogResult.Cancel, ["Open"] = DialogResult.Cancel, ["Save As"] = DialogResult.Cancel };
+            Assert.Equal(new[] { "Save" }, Answering(answers, TProjectMgr.Open));
+            Assert.Single(TSensorMgr.Sensors);
+            answers["Save"] = DialogResult.Yes;
+            var result = DialogResult.None;
+            Assert.Equal(new[] { "Save", "Save As" }, Answering(answers, () => result = TProjectMgr.CheckSave()));
+            Assert.Equal(DialogResult.Cancel, result);
+            Assert.Single(TSensorMgr.Sensors);
+            Assert.Single(app.Form.sensorList.Items);
+        }
+
         [Fact]
         public void DataGetterUnstuffs55AndReportsEachFrameWhenTheNextByteArrives()
         {
@@ -113,6 +152,19 @@ namespace Tests
             getter.Get(new byte[] { 0x07, 0x55, 0xAA, 0x03, 0x11, 0x55, 0x55 });
             getter.Get(new byte[] { 0x22, 0x55, 0xAA, 0x02, 0x01, 0x02, 0x00 });
             Assert.Equal(new[] { "03-11-55-22", "02-01-02" }, frames);
+        }
+
+        [Fact]
+        public void ChunksArrivingBackToBackAreReassembledWholeAndInOrder()
+        {
+            var list = new TListView();
+            var receive = typeof(TListView).GetMethod("ComRcvDataHandler", BindingFlags.NonPublic | BindingFlags.Instance)!;
+            var stream = Enumerable.Range(0, 200).SelectMany(i => new byte[] { 0x55, 0xAA, 0x08, 0x00, 0x01, (byte)i, 0x00, 0x00, 0x01, 0x00, 0x00 }).ToArray();
+            foreach (byte b in stream)
+                receive.Invoke(list, new object[] { new[] { b } });
+            Thread.Sleep(300);
+            var queue = (System.Collections.Concurrent.ConcurrentQueue<byte[]>)typeof(TListView).GetField("frame_queue", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(list)!;
+            Assert.Equal(Enumerable.Range(0, 200).Select(i => (byte)i), queue.Select(f => f[2]));
         }
 
         [Fact]

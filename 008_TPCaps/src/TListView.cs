@@ -165,12 +165,9 @@ namespace TPCaps
         }
         private void ComRcvDataHandler(byte[] bytes)
         {
-            // Each received chunk is handled on the pool, so chunks may reach ReArrangeFrame out
-            // of order or at the same time.
-            Task.Run(() =>
-            {
-                ReArrangeFrame(bytes);
-            });
+            // Each received chunk is handled on the receiving thread, so chunks reach
+            // ReArrangeFrame in the order they arrived.
+            ReArrangeFrame(bytes);
         }
 
         readonly List<byte> rcvbuf= new ();
@@ -178,8 +175,8 @@ namespace TPCaps
         readonly EventWaitHandle waitHandle = new AutoResetEvent(false);
         private void ReArrangeFrame(byte[] bytes)
         {
-            // Bytes that arrive while another call holds the lock are only logged, never buffered.
-            if (Monitor.TryEnter(this))
+            // A call that arrives while another holds the lock waits for it, so no bytes are lost.
+            if (Monitor.TryEnter(this, Timeout.Infinite))
             {
                 try
                 {

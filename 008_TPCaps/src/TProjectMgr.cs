@@ -89,8 +89,8 @@ namespace TPCaps
             IsDirty = false;
         }
         /// <summary>
-        /// Cancel returns with nothing cleared. After Yes or No the loaded sensors are removed and
-        /// OK is returned.
+        /// Cancel, or a Save As that is cancelled, returns Cancel with nothing cleared. Otherwise
+        /// the loaded sensors are removed and OK is returned.
         /// </summary>
         public static DialogResult CheckSave()
         {
@@ -109,6 +109,7 @@ namespace TPCaps
                 if (dr == DialogResult.Yes)
                 {
                     Save();
+                    if (string.IsNullOrEmpty(CurrentFile)) return DialogResult.Cancel;
                 }
                 else if (dr == DialogResult.Cancel)
                 {
@@ -166,7 +167,7 @@ namespace TPCaps
         /// <summary>
         /// Children are located with ReadToFollowing, which searches past the end of the current
         /// Device. Each expected child must therefore be present and in this order, or the search
-        /// consumes the next device's elements. Any parse failure is swallowed and leaves the
+        /// consumes the next device's elements. Any parse failure is shown and leaves the
         /// device partly applied.
         /// </summary>
         private static void CreateDevices(string? v, XmlReader reader)
@@ -217,8 +218,9 @@ namespace TPCaps
                         mcu.form!.InitNoiseImControls();
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    MessageBox.Show(e.Message, "Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             else
@@ -313,9 +315,9 @@ namespace TPCaps
                     // dirty state its setters left.
                     sensorDes!.IsDirty = false;
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-
+                    MessageBox.Show(e.Message, "Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             // Runs after every device, including one whose parsing failed.
