@@ -45,7 +45,8 @@ namespace DllBtnGrp
                     {
                         refColor = Color.FromArgb(0, 64, 150);
                     }
-                    g.FillEllipse(new SolidBrush(refColor), rect.X + ((i + 1) * rads), gap_y - rads / 2, rads, rads);
+                    using var brush = new SolidBrush(refColor);
+                    g.FillEllipse(brush, rect.X + ((i + 1) * rads), gap_y - rads / 2, rads, rads);
                 }
                 return;
             }
@@ -63,13 +64,14 @@ namespace DllBtnGrp
                 }
                 int rx = sensorDes.Elements[i].RX.Id;
                 int tx = sensorDes.Elements[i].TX.Id;
+                using var brush = new SolidBrush(refColor);
                 if (row > col)
                 {
-                    g.FillRectangle(new SolidBrush(refColor), rect.Left + ((rx + 1) * gap_x), rect.Top + ((tx * 2 + 1) * gap_y), rads, rads);
+                    g.FillRectangle(brush, rect.Left + ((rx + 1) * gap_x), rect.Top + ((tx * 2 + 1) * gap_y), rads, rads);
                 }
                 else
                 {
-                    g.FillRectangle(new SolidBrush(refColor), rect.Left + ((tx + 1) * gap_x), rect.Top + ((rx * 2 + 1) * gap_y), rads, rads);
+                    g.FillRectangle(brush, rect.Left + ((tx + 1) * gap_x), rect.Top + ((rx * 2 + 1) * gap_y), rads, rads);
                 }
             }
         }
@@ -80,6 +82,7 @@ namespace DllBtnGrp
             rect = ClientRectangle;
             rect.Inflate(-2, -2);
             EleCnt = sensorDes.Elements.Count;
+            font?.Dispose();
             font = new Font("Arial", 12);
             if (sensor.CapMode == Utils.CapMode.MUTUAL)
             {
