@@ -51,7 +51,7 @@ namespace DllWheel
             g.DrawString(str, font, Brushes.Black, (rect.Width - wd1) / 2 + mg - 1, (rect.Height - ht) / 2 + mg - 1);
 
 
-            Matrix matrix = new Matrix();
+            using Matrix matrix = new Matrix();
             // Maps Position onto a full turn, e.g. Position 64 with DesiredResolution 256 gives 90
             // degrees; a resolution of 0 yields infinity or NaN.
             float angle = wheelDes.Position * 1.0f / wheelDes.Tune.Range.DesiredResolution * 360.0f;
@@ -89,9 +89,10 @@ namespace DllWheel
             rect = this.ClientRectangle;
             rect.Inflate(-2, -2);
             EleCnt = wheelDes.Elements.Count;
+            font?.Dispose();
             font = new Font("Arial", 12);
 
-            StringFormat strFormat = new StringFormat();
+            using StringFormat strFormat = new StringFormat();
             strFormat.Alignment = StringAlignment.Center;
 
             wd = rect.Width - 2 * mg;
