@@ -107,13 +107,14 @@ namespace Tests
         }
 
         [Fact]
-        public void SliderViewPaintsBeforeResetOrWithAnotherSensor()
+        public void SensorViewsPaintBeforeResetAndTheSliderWithAnotherSensor()
         {
-            using var view = new DllSlider.RCtrl { Size = new Size(300, 120) };
             using var bmp = new Bitmap(300, 120);
-            view.DrawToBitmap(bmp, new Rectangle(0, 0, 300, 120));
+            using var view = new DllSlider.RCtrl { Size = bmp.Size };
+            foreach (Control c in new Control[] { view, new DllWheel.RCtrl { Size = bmp.Size }, new DllBtnGrp.RCtrl { Size = bmp.Size } })
+                c.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
             view.Reset(null);
-            view.DrawToBitmap(bmp, new Rectangle(0, 0, 300, 120));
+            view.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
         }
 
         [Fact]

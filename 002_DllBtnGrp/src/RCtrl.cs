@@ -21,7 +21,7 @@ namespace DllBtnGrp
 
         private void RCtrl_Paint(object? sender, PaintEventArgs e)
         {
-            if (DesignMode)
+            if (DesignMode || sensorDes == null)
             {
                 return;
             }

@@ -30,9 +30,9 @@ namespace DllWheel
 
         private void RCtrl_Paint(object sender, PaintEventArgs e)
         {
-            // Skipped in the designer because wheelDes and the layout fields are set only by
-            // Reset.
-            if (this.DesignMode)
+            // Skipped in the designer and before Reset, because wheelDes and the layout fields are
+            // set only by Reset.
+            if (this.DesignMode || wheelDes == null)
                 return;
 
             Graphics g = e.Graphics;
