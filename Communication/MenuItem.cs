@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Communication;
 
 namespace Communication
 {
@@ -22,9 +21,9 @@ namespace Communication
 
         public MenuItem(CommPort port)
         {
-            comm_open = new ToolStripMenuItem("f");
-            comm_close = new ToolStripMenuItem("g");
-            comm_set = new ToolStripMenuItem("f");
+            comm_open = new ToolStripMenuItem();
+            comm_close = new ToolStripMenuItem();
+            comm_set = new ToolStripMenuItem();
             // Starts in the closed state, so only Connect and Settings are usable.
             comm_close.Enabled = false;
             Port = port;

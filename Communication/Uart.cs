@@ -133,19 +133,19 @@ namespace Communication
 			try
 			{
 				xml.Load("uartCfg.xml");
-				XmlNode portname_node = xml.SelectSingleNode("/uart/PortName");
-				PortName = portname_node.InnerText;
-				portname_node = xml.SelectSingleNode("/uart/BaudRate");
-				BaudRate = int.Parse(portname_node.InnerText);
-				portname_node = xml.SelectSingleNode("/uart/Parity");
+				XmlNode node = xml.SelectSingleNode("/uart/PortName");
+				PortName = node.InnerText;
+				node = xml.SelectSingleNode("/uart/BaudRate");
+				BaudRate = int.Parse(node.InnerText);
+				node = xml.SelectSingleNode("/uart/Parity");
 				// Enums are stored as their integer values, matching SaveCfg.
-				Parity = (Parity)int.Parse(portname_node.InnerText);
-				portname_node = xml.SelectSingleNode("/uart/StopBits");
-				StopBits = (StopBits)int.Parse(portname_node.InnerText);
-				portname_node = xml.SelectSingleNode("/uart/DataBits");
-				DataBits = int.Parse(portname_node.InnerText);
-				portname_node = xml.SelectSingleNode("/uart/Handshake");
-				Handshake = (Handshake)int.Parse(portname_node.InnerText);
+				Parity = (Parity)int.Parse(node.InnerText);
+				node = xml.SelectSingleNode("/uart/StopBits");
+				StopBits = (StopBits)int.Parse(node.InnerText);
+				node = xml.SelectSingleNode("/uart/DataBits");
+				DataBits = int.Parse(node.InnerText);
+				node = xml.SelectSingleNode("/uart/Handshake");
+				Handshake = (Handshake)int.Parse(node.InnerText);
 			}
 			catch (System.IO.FileNotFoundException) { }
 		}
@@ -228,9 +228,8 @@ namespace Communication
 
 			document.AppendChild(dec);
 
-			XmlElement timeconfig = document.CreateElement("", "uart", "");
-			document.AppendChild(timeconfig);
-			XmlNode root = document.SelectSingleNode("uart");
+			XmlElement root = document.CreateElement("", "uart", "");
+			document.AppendChild(root);
 
 			XmlElement portname_node = document.CreateElement("PortName");
 			portname_node.InnerText = PortName;
