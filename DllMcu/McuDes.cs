@@ -250,7 +250,7 @@ public class McuDes : TMcuBase, IBufReader
     Clear();
 
     Ports.Clear();
-    for (var i = 0; i < device.ChannlCount; i++)
+    for (var i = 0; i < device.ChannelCount; i++)
       Ports.Add(new Port(i));
 
     // The second Clear resets the form controls again, now that the new ports exist.

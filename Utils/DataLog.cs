@@ -6,7 +6,7 @@ namespace Utils
 {
     public class DataLog
     {
-        StreamWriter? wter;
+        StreamWriter? writer;
         readonly TSensorDes sensor;
 
         bool enabled = false;
@@ -23,10 +23,10 @@ namespace Utils
                         // the millisecond; the constructor has already created the Datalogs
                         // folder.
                         var file = new FileInfo($"Datalogs/{sensor.Title}_{DateTime.Now.ToString("MMdd_hhmmss_fff")}.csv");
-                        wter = file.CreateText();
-                        wter.Write("ElementID,BaseLine,count,proxThrethold,touchThrethold,prox,touch\n");
+                        writer = file.CreateText();
+                        writer.Write("ElementID,BaseLine,count,proxThrethold,touchThrethold,prox,touch\n");
                     }
-                    else wter!.Close();
+                    else writer!.Close();
                     enabled = value;
                 }
             }
@@ -47,7 +47,7 @@ namespace Utils
                 // One CSV row per element, with prox and touch as 1 or 0; nothing is written while
                 // disabled.
                 foreach (var e in eles) line.AppendFormat("{0},{1},{2},{3},{4},{5},{6}\n", e.Id, e.BaseLine, e.Count, e.ProxThreshold2, e.TouchThreshold2, e.Prox ? 1 : 0, e.Touch ? 1 : 0);
-                wter!.Write(line.ToString());
+                writer!.Write(line.ToString());
             }
         }
     }

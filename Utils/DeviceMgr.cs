@@ -37,7 +37,7 @@ namespace Utils
                                 // added so far.
                                 var channelCnt = int.Parse(r.GetAttribute("ChannelCnt")!);
                                 var name = r.GetAttribute("name");
-                                devices.Add(name, new Device() { Name = name, ChannlCount = channelCnt });
+                                devices.Add(name, new Device() { Name = name, ChannelCount = channelCnt });
                             }
                         }
                     }
@@ -52,16 +52,16 @@ namespace Utils
         /// <summary>
         /// Throws KeyNotFoundException for a name not loaded.
         /// </summary>
-        public static Device GetDevice(string v)
+        public static Device GetDevice(string name)
         {
-            return devices[v];
+            return devices[name];
         }
     }
 
     public class Device
     {
         public string Name { get; set; }
-        public int ChannlCount { get; set; }
+        public int ChannelCount { get; set; }
 
         public override string ToString()
         {

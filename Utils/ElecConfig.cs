@@ -49,8 +49,7 @@ namespace Utils
                 items.Add(new ElecItem() { RXNum = eleCnt, TXNum = 0, PortNum = eleCnt });
             }
 
-            object[] r = items.ToArray();
-            return r;
+            return items.ToArray();
         }
     }
 }

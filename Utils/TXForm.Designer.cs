@@ -49,8 +49,8 @@ namespace Utils
             this.txGrid.RowTemplate.Height = 25;
             this.txGrid.Size = new System.Drawing.Size(534, 220);
             this.txGrid.TabIndex = 0;
-            this.txGrid.CellBeginEdit += new System.Windows.Forms.DataGridViewCellCancelEventHandler(this.cfgGrid_CellBeginEdit);
-            this.txGrid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridView1_CellEndEdit);
+            this.txGrid.CellBeginEdit += new System.Windows.Forms.DataGridViewCellCancelEventHandler(this.txGrid_CellBeginEdit);
+            this.txGrid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.txGrid_CellEndEdit);
             // 
             // Column1
             // 

@@ -9,19 +9,19 @@ namespace Utils
         private TElement? pre_e = null;
         private TElement? cur_e = null;
 
-        public TXForm(TSensorDes sensorDs)
+        public TXForm(TSensorDes sensorDes)
         {
             this.InitializeComponent();
             // Mono's grid ends its edit when the form's BindingContext is first made, which the
             // first combo edit would do; it is made here, before any edit begins.
             _ = this.BindingContext;
-            this.sensorDes = sensorDs;
-            this.InitPortConCfg();
-            this.txGrid.Click += this.CfgGrid_Click;
+            this.sensorDes = sensorDes;
+            this.InitGrid();
+            this.txGrid.Click += this.TxGrid_Click;
         }
 
         // 表格控件的 Click 事件处理程序，用于在点击单元格时，启动单元格编辑过程，当鼠标悬停在单元格上直接滚动鼠标滚轮的时候，不会切换选项
-        private void CfgGrid_Click(object? sender, EventArgs e)
+        private void TxGrid_Click(object? sender, EventArgs e)
         {
             // 如果当前单元格不为空，且为 DataGridViewComboBoxCell 类型，并且不是处于编辑模式
             if (this.txGrid.CurrentCell is DataGridViewComboBoxCell && !this.txGrid.CurrentCell.IsInEditMode)
@@ -61,7 +61,7 @@ namespace Utils
         /// <summary>
         /// 初始化表格
         /// </summary>
-        private void InitPortConCfg()
+        private void InitGrid()
         {
             this.txGrid.Columns.Clear();
             this.txGrid.RowHeadersVisible = false;
@@ -161,7 +161,7 @@ namespace Utils
             this.txGrid.EndEdit();
         }
 
-        private void dataGridView1_CellEndEdit(object? sender, DataGridViewCellEventArgs e)
+        private void txGrid_CellEndEdit(object? sender, DataGridViewCellEventArgs e)
         {
             // The chosen element swaps RX/TX with the one the cell held before. If an element at
             // RX02/TX05 is picked in cell RX01/TX03, it moves to row 1, column 4, and the old
@@ -214,7 +214,7 @@ namespace Utils
             }
         }
 
-        private void cfgGrid_CellBeginEdit(object? sender, DataGridViewCellCancelEventArgs e)
+        private void txGrid_CellBeginEdit(object? sender, DataGridViewCellCancelEventArgs e)
         {
             // This is null for an empty cell. CellEndEdit reads it, so it must be captured when
             // the edit begins.

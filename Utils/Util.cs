@@ -27,11 +27,9 @@ namespace Utils
             {
                 try
                 {
-                    string str = (string)formattedValue;
-
                     // Drops the first character and keeps only digits, so text with no digits, or
                     // a number too big for a uint, throws.
-                    uint id = uint.Parse(Regex.Replace(str.Substring(1, str.Length - 1), @"[^0-9]+", ""));
+                    uint id = uint.Parse(Regex.Replace(s.Substring(1, s.Length - 1), @"[^0-9]+", ""));
 
                     foreach (var x in this.Items)
                     {
@@ -66,17 +64,17 @@ namespace Utils
         /// </summary>
         public static List<byte> Collect(EParam paramType, int sensorId, ExType exType, byte[] bytes)
         {
-            List<byte> orgList = new List<byte>(8);
+            List<byte> escaped = new List<byte>(8);
             foreach (byte b in bytes)
             {
                 if (b != 0x55)
                 {
-                    orgList.Add(b);
+                    escaped.Add(b);
                 }
                 else
                 {
-                    orgList.Add(b);
-                    orgList.Add(b);
+                    escaped.Add(b);
+                    escaped.Add(b);
                 }
 
             }
@@ -95,10 +93,10 @@ namespace Utils
 
             // The payload is swapped for its escaped copy only after the checksum is taken, so the
             // sum is over unescaped bytes. The swap happens only when a 0x55 was doubled.
-            if (orgList.Count != bytes.Length)
+            if (escaped.Count != bytes.Length)
             {
                 list.RemoveRange(6, bytes.Length);
-                list.AddRange(orgList);
+                list.AddRange(escaped);
             }
             // BitConverter uses machine byte order, so on little-endian Windows 0x0083 is sent as
             // 83 00.
