@@ -81,7 +81,6 @@ namespace DllBtnGrp
                     break;
                 case PacketType.trackpad:
                     Trace.WriteLine("trackpad:" + BitConverter.ToString(bytes));
-                    byte statusAllWheel = bytes[1];
                     break;
                 default:
                     Trace.WriteLine("other:" + BitConverter.ToString(bytes));

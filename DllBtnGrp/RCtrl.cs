@@ -5,7 +5,7 @@ namespace DllBtnGrp
         public int EleCnt { get; private set; }
         internal int gap_y;
         internal int gap_x;
-        internal int rads; 
+        internal int cellSize;
 
         internal int row;
         internal int col; 
@@ -46,7 +46,7 @@ namespace DllBtnGrp
                         refColor = Color.FromArgb(0, 64, 150);
                     }
                     using var brush = new SolidBrush(refColor);
-                    g.FillEllipse(brush, rect.X + ((i + 1) * rads), gap_y - rads / 2, rads, rads);
+                    g.FillEllipse(brush, rect.X + ((i + 1) * cellSize), gap_y - cellSize / 2, cellSize, cellSize);
                 }
                 return;
             }
@@ -67,11 +67,11 @@ namespace DllBtnGrp
                 using var brush = new SolidBrush(refColor);
                 if (row > col)
                 {
-                    g.FillRectangle(brush, rect.Left + ((rx + 1) * gap_x), rect.Top + ((tx * 2 + 1) * gap_y), rads, rads);
+                    g.FillRectangle(brush, rect.Left + ((rx + 1) * gap_x), rect.Top + ((tx * 2 + 1) * gap_y), cellSize, cellSize);
                 }
                 else
                 {
-                    g.FillRectangle(brush, rect.Left + ((tx + 1) * gap_x), rect.Top + ((rx * 2 + 1) * gap_y), rads, rads);
+                    g.FillRectangle(brush, rect.Left + ((tx + 1) * gap_x), rect.Top + ((rx * 2 + 1) * gap_y), cellSize, cellSize);
                 }
             }
         }
@@ -99,7 +99,7 @@ namespace DllBtnGrp
                     gap_y = rect.Height / (col * 2 + 1);
                 }
                 // Cells are square, sized by the tighter gap, so they fit both directions.
-                rads = Math.Min(gap_x, gap_y);
+                cellSize = Math.Min(gap_x, gap_y);
 
             }
             else
@@ -108,7 +108,7 @@ namespace DllBtnGrp
                 // elements gives dots 37 wide.
                 gap_x = rect.Width / Math.Max(4, EleCnt + 2);
                 gap_y = rect.Height / 2;
-                rads = gap_x;
+                cellSize = gap_x;
             }
             // Refresh repaints at once, so the new layout and states appear without waiting for
             // another invalidate.

@@ -10,7 +10,7 @@ internal class RCtrl : TRCtrl
     private StringFormat fmt;
     private int h_d3, margin;
     private Point pt0, pt1;
-    private int triag_width;
+    private int trackWidth;
 
     public RCtrl()
         : base()
@@ -27,14 +27,10 @@ internal class RCtrl : TRCtrl
         var g = e.Graphics;
         e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
         e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-        #region text
-        var stw = g.MeasureString(sliderDes.Title, font).Width;
-        #endregion
-
         // Knob offset is the position's fraction of DesiredResolution times the usable track
         // width. Example: position 32 of resolution 128 on a 200 px track gives 50 px. Float math
         // keeps small fractions from truncating to zero.
-        var w = 1f * sliderDes.Position / sliderDes.Tune.Range.DesiredResolution * triag_width;
+        var w = 1f * sliderDes.Position / sliderDes.Tune.Range.DesiredResolution * trackWidth;
 
         var p = new Pen(Color.LightGray, 20);
         try
@@ -47,7 +43,7 @@ internal class RCtrl : TRCtrl
             g.DrawString(s, font, Brushes.Black, (rect.Width - stw1) / 2, rect.Top + h_d3 * 2 + (h_d3 - sth1) / 2);
             #endregion
             var st = new Point((int)(pt0.X + w), pt0.Y);
-            var sur_rect = Rectangle.FromLTRB(st.X - margin, st.Y - margin, st.X + margin, st.Y + margin);
+            var knobRect = Rectangle.FromLTRB(st.X - margin, st.Y - margin, st.X + margin, st.Y + margin);
             var br = new SolidBrush(Color.FromArgb(156, 156, 156));
             try
             {
@@ -57,7 +53,7 @@ internal class RCtrl : TRCtrl
                     br.Color = Color.FromArgb(0, 64, 150);
                 else if (sliderDes.Status.ProximityFlag)
                     br.Color =  Color.DodgerBlue;
-                g.FillEllipse(br, sur_rect);
+                g.FillEllipse(br, knobRect);
             }
             finally
             {
@@ -88,7 +84,7 @@ internal class RCtrl : TRCtrl
         this.pt0 = new Point(rect.Left + margin, rect.Top + h_d3 * 3 / 2);
         this.pt1 = new Point(rect.Right - margin, rect.Top + h_d3 * 3 / 2);
         // The knob travels between pt0 and pt1, so the width excludes both margins.
-        this.triag_width = rect.Width - margin * 2;
+        this.trackWidth = rect.Width - margin * 2;
         this.Refresh();
     }
 }

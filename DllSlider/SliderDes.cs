@@ -16,7 +16,7 @@ namespace DllSlider
         
         public SliderDes(Byte eleCnt=4) : base(eleCnt)
         {
-            Title=string.Format($"SLD{Id}");
+            Title = $"SLD{Id}";
             baseForm = new TForm(this);
         }
         public override void ParseData(byte[] bytes)

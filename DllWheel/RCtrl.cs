@@ -15,8 +15,8 @@ namespace DllWheel
 
         int wd, ht;
 
-        Point ctpoint;
-        int wheelradias;
+        Point center;
+        int wheelRadius;
         RectangleF wheelrect;
 
         public int EleCnt { get; private set; }
@@ -55,13 +55,13 @@ namespace DllWheel
             // Maps Position onto a full turn, e.g. Position 64 with DesiredResolution 256 gives 90
             // degrees; a resolution of 0 yields infinity or NaN.
             float angle = wheelDes.Position * 1.0f / wheelDes.Tune.Range.DesiredResolution * 360.0f;
-            matrix.Translate(ctpoint.X, ctpoint.Y);
+            matrix.Translate(center.X, center.Y);
             matrix.Rotate(angle);
             // Drawing after this uses the wheel centre as origin and is rotated, so the marker
             // placed at 12 o'clock lands at the angle.
             g.Transform = matrix;
 
-            PointF point = new PointF(0, -wheelradias);
+            PointF point = new PointF(0, -wheelRadius);
 
             // Offsets by half the 20-pixel marker size so it is centred on the wheel's ring.
             float x = point.X - 10;
@@ -98,12 +98,12 @@ namespace DllWheel
             wd = rect.Width - 2 * mg;
             ht = rect.Height - 2 * mg;
 
-            ctpoint = new Point((rect.Left + rect.Right) / 2, (rect.Top + rect.Bottom) / 2);
+            center = new Point((rect.Left + rect.Right) / 2, (rect.Top + rect.Bottom) / 2);
             // The radius uses height only and subtracts 10, half the 20-pixel pen, so the ring
             // stays inside a control that is at least as wide as it is tall.
-            wheelradias = (int)((rect.Height / 2) - 10);
+            wheelRadius = rect.Height / 2 - 10;
 
-            wheelrect = new RectangleF(ctpoint.X - wheelradias, ctpoint.Y - wheelradias, wheelradias * 2, wheelradias * 2);
+            wheelrect = new RectangleF(center.X - wheelRadius, center.Y - wheelRadius, wheelRadius * 2, wheelRadius * 2);
 
             Refresh();
         }

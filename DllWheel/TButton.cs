@@ -6,8 +6,8 @@ namespace DllWheel
     {
         public override TSensorDes CreateSensor()
         {
-            // Type 4 marks this description as a wheel sensor.
-            return new WheelDes(4); //wheel
+            // A new wheel has four elements.
+            return new WheelDes(4);
         }
 
         /// <summary>

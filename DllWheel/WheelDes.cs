@@ -11,7 +11,7 @@ namespace DllWheel
         public override ESenesorType Type => ESenesorType.WHEEL;
         public int Position { get; set; }
         public WheelDes(byte eleCnt =4):base(eleCnt) { 
-            Title=string.Format($"WHL{Id}");
+            Title = $"WHL{Id}";
             this.baseForm = new TForm(this);
         } 
 
@@ -70,7 +70,6 @@ namespace DllWheel
                     }
                     break;
                 case PacketType.trackpad:
-                    byte recalNotify = bytes[1];
                     break;
                 default:
                     // Parameter packets carry the sensor id at byte 2, not byte 1 as in the status
