@@ -170,8 +170,8 @@ public class McuDes : TMcuBase, IBufReader
     // An empty array throws here, since the first byte is read with no length check.
     var b = bytes[0];
 
-    // Packets whose type byte is 16 or lower are ignored; only larger type values reach the form.
-    if ((PacketType)b == PacketType.sensor || (int)b <= 16)
+    // Types up to general (0x10) are ignored; only larger type values reach the form.
+    if ((PacketType)b == PacketType.sensor || (PacketType)b <= PacketType.general)
       return;
 
     form.ReFreshParam(bytes);
@@ -264,7 +264,7 @@ public class McuDes : TMcuBase, IBufReader
   public override void Reset(TSensorDes sensor)
   {
     elements.Clear();
-    foreach (var item in TSensorMgr.Sensors.Cast<TSensorDes>())
+    foreach (var item in TSensorMgr.Sensors)
     {
       elements.AddRange(item.Elements);
     }

@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using DllMcu;
-using System.Data;
 using System.Windows.Forms;
-using static Utils.TProxCtrl;
 using static Utils.TSensorDes;
 using System.Text;
 using System.Xml;
@@ -95,7 +93,7 @@ namespace TPCaps
         public static DialogResult CheckSave()
         {
             bool isdirty = false;
-            foreach (TSensorDes ss in TSensorMgr.Sensors.Cast<TSensorDes>())
+            foreach (TSensorDes ss in TSensorMgr.Sensors)
             {
                 if (ss.IsDirty)
                 {
@@ -122,7 +120,7 @@ namespace TPCaps
         }
         private static void ClearUsrCtrls()
         {
-            App!.ClearSensors(); ;
+            App!.ClearSensors();
             IsDirty = false;
         }
         public static void Open()
@@ -144,9 +142,9 @@ namespace TPCaps
 
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
-                var fi = openFileDialog.OpenFile();
+                var stream = openFileDialog.OpenFile();
                 CurrentFile = openFileDialog.FileName;
-                using var sr = new StreamReader(fi);
+                using var sr = new StreamReader(stream);
                 XmlReaderSettings settings = new()
                 {
                     Async = false,
@@ -155,7 +153,7 @@ namespace TPCaps
                 // Scans the whole document; each Device start element is handed to CreateDevices
                 // along with its type attribute.
                 while (reader.Read()) {
-                    System.Diagnostics.Trace.WriteLine((string?)$"--{reader.Name}---{reader.NodeType}-");
+                    System.Diagnostics.Trace.WriteLine($"--{reader.Name}---{reader.NodeType}-");
                     if (reader.Name == "Device" && reader.NodeType == XmlNodeType.Element)
                     {
                         CreateDevices(reader.GetAttribute("type"), reader);
@@ -170,10 +168,10 @@ namespace TPCaps
         /// consumes the next device's elements. Any parse failure is shown and leaves the
         /// device partly applied.
         /// </summary>
-        private static void CreateDevices(string? v, XmlReader reader)
+        private static void CreateDevices(string? type, XmlReader reader)
         {
             var mcu = TSensorMgr.Mcu as McuDes;
-            if (v == "mcu")
+            if (type == "mcu")
             {
                 try
                 {
@@ -236,19 +234,19 @@ namespace TPCaps
                         string? id = reader.GetAttribute("Id");
                         string? elecnt = reader.GetAttribute("EleCount");
                         string? cp = reader.GetAttribute("CapMode");
-                        if (v == "buttongroup")
+                        if (type == "buttongroup")
                         {
                             sensorDes = new DllBtnGrp.BtnGrpDes(byte.Parse(elecnt!));
                         }
-                        else if (v == "slider")
+                        else if (type == "slider")
                         {
                             sensorDes = new DllSlider.SliderDes(byte.Parse(elecnt!));
                         }
-                        else if (v == "prox")
+                        else if (type == "prox")
                         {
                             sensorDes = new DllProx.ProxDes(byte.Parse(elecnt!));
                         }
-                        else if (v == "wheel")
+                        else if (type == "wheel")
                         {
                             sensorDes = new DllWheel.WheelDes(byte.Parse(elecnt!));
                         }
@@ -332,18 +330,18 @@ namespace TPCaps
         private static void CarrySensorBind(TSensorDes des, XmlReader reader)
         {
             des.RXMgr.clear();
-            foreach (TElement b in des.Elements)
+            foreach (TElement ele in des.Elements)
             {
                 if (reader.ReadToFollowing("Element"))
                 {
-                    b.ProxThreshold = uint.Parse(reader.GetAttribute("ProxThreshold")!);
-                    b.TouchThreshold = uint.Parse(reader.GetAttribute("TouchThreshold")!);
+                    ele.ProxThreshold = uint.Parse(reader.GetAttribute("ProxThreshold")!);
+                    ele.TouchThreshold = uint.Parse(reader.GetAttribute("TouchThreshold")!);
                     int rxid = int.Parse(reader.GetAttribute("RXid")!);
-                    b.RX = des.RXMgr.Get(rxid);
+                    ele.RX = des.RXMgr.Get(rxid);
                     if (des.CapMode == CapMode.MUTUAL)
                     {
                         int txid = int.Parse(reader.GetAttribute("TXid")!);
-                        b.TX = des.TXMgr.Get(txid);
+                        ele.TX = des.TXMgr.Get(txid);
                     }
                 }
             }
@@ -360,10 +358,10 @@ namespace TPCaps
                         string? pid = reader.GetAttribute("portid");
                         if(pid != null)
                         {
-                            TTX shr = des.TXMgr.Get(int.Parse(id!));
+                            TTX tx = des.TXMgr.Get(int.Parse(id!));
                             Port port = new(int.Parse(pid!));
-                            shr.ConnectedPort = port;
-                            port.ConnectedX = shr;
+                            tx.ConnectedPort = port;
+                            port.ConnectedX = tx;
                         }
                     }
                 }
@@ -384,10 +382,10 @@ namespace TPCaps
                         string? pid = reader.GetAttribute("portid");
                         if (pid != null)
                         {
-                            TRX shr = des.RXMgr.Get(int.Parse(id!));
+                            TRX rx = des.RXMgr.Get(int.Parse(id!));
                             Port port = new(int.Parse(pid!));
-                            shr.ConnectedPort = port;
-                            port.ConnectedX = shr;
+                            rx.ConnectedPort = port;
+                            port.ConnectedX = rx;
                         }
                     }
                 }
