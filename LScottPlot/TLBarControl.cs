@@ -77,7 +77,7 @@ namespace LScottPlot
             formsPlot1.Plot.SetAxisLimitsY(0, 1000);
 
             // One tick label per element, in list order. Elements must already be set.
-            formsPlot1.Plot.XTicks(getLables());
+            formsPlot1.Plot.XTicks(getLabels());
             //默认按右键弹出菜单
             formsPlot1.RightClicked -= formsPlot1.DefaultRightClickEvent;
             // With X locked, wheel zoom and drag pan change only the Y range.
@@ -89,7 +89,7 @@ namespace LScottPlot
             formsPlot1.Configuration.RightClickDragZoom = false;
             formsPlot1.Refresh(lowQuality: false, skipIfCurrentlyRendering: false);
         }
-        private string[] getLables()
+        private string[] getLabels()
         {
             List<string> labels = new List<string>();
             foreach (var item in Elements)

@@ -28,7 +28,7 @@ namespace LScottPlot
                 // Only Y is shown. N0 rounds to a whole number with group separators, so 1234.56
                 // shows as "1,235".
                 var (x, y) = formsPlot1.GetMouseCoordinates();
-                label1.Text = String.Format($"Y:{y:N0}");
+                label1.Text = $"Y:{y:N0}";
             };
             this.formsPlot1.MouseLeave += (sender, e) =>
             {
@@ -59,14 +59,14 @@ namespace LScottPlot
         {
             // Holds one group per element, in element order. The option tree and sensorPlot are
             // given this same list instance.
-            List<TLineGroup> optionTree = new List<TLineGroup>(4);
+            List<TLineGroup> lineGroups = new List<TLineGroup>(4);
             foreach (var item in elements)
             {
-                optionTree.Add(new TLineGroup(item));
+                lineGroups.Add(new TLineGroup(item));
             }
-            lOptionTree1.Reset(optionTree);
+            lOptionTree1.Reset(lineGroups);
             formsPlot1.Plot.Clear();                        //全部清除
-            sensorPlot = new SensorPlot(optionTree); ;      //绘图内容
+            sensorPlot = new SensorPlot(lineGroups);      //绘图内容
             formsPlot1.Plot.Add(sensorPlot);                //设置
             //轴和筋格的设置
             formsPlot1.Plot.YAxis.MinorGrid(enable: true,

@@ -92,8 +92,8 @@ public class TSensorBar : BarPlotBase, IPlottable, IHasColor
             LRenderBarFromRect(area, Math.Abs(bsly), gfx);
 
             // render the baseline and threshold markers across the bar width
-            var x1 = dims.GetPixelX(position - (1 * BarWidth / 2));
-            var x2 = dims.GetPixelX(position + (1 * BarWidth / 2));
+            var x1 = dims.GetPixelX(position - BarWidth / 2);
+            var x2 = dims.GetPixelX(position + BarWidth / 2);
             var b_y = dims.GetPixelY(Elements[i].BaseLine);
             var b_prox2_y = dims.GetPixelY(Elements[i].ProxThreshold2);
             var b_touch2_y = dims.GetPixelY(Elements[i].TouchThreshold2);

@@ -239,7 +239,7 @@ namespace LScottPlot.LPlot
                         TreeNode n = node.Nodes.Add(line.ToString());
                         n.Tag = line;
                         n.Checked = true;
-                        n.ForeColor = ((TLine)n.Tag).Color;
+                        n.ForeColor = line.Color;
                         // Each line node gets its line's colour, so the tree doubles as a legend.
                         n.NodeFont = nodeFont;
                     }
