@@ -206,7 +206,7 @@ namespace Communication
 			{
 				// The returned array is always 1024 bytes whatever count was read; unread
 				// positions stay zero, including after a timeout.
-				_serialPort.Read(recv, 0, 1024);
+				_serialPort.Read(recv, 0, recv.Length);
 			}
 			catch (TimeoutException e)
 			{

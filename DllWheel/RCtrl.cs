@@ -45,10 +45,10 @@ namespace DllWheel
             }
 
             string str = wheelDes.Position.ToString();
-            float ht = g.MeasureString(str, font).Height;
-            float wd1 = g.MeasureString(str, font).Width;
+            float textHeight = g.MeasureString(str, font).Height;
+            float textWidth = g.MeasureString(str, font).Width;
             // Centres the position text in rect; mg - 1 shifts it by the 4-pixel margin less one.
-            g.DrawString(str, font, Brushes.Black, (rect.Width - wd1) / 2 + mg - 1, (rect.Height - ht) / 2 + mg - 1);
+            g.DrawString(str, font, Brushes.Black, (rect.Width - textWidth) / 2 + mg - 1, (rect.Height - textHeight) / 2 + mg - 1);
 
 
             using Matrix matrix = new Matrix();
