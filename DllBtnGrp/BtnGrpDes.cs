@@ -186,7 +186,7 @@ namespace DllBtnGrp
 
                 writer.WriteStartElement("convert");
                 writer.WriteAttributeString("TargetBaseLine", Convert.TargetBaseLine.ToString());
-                writer.WriteAttributeString("OSR", Convert.OSR.ToString());
+                writer.WriteAttributeString("OSR", Convert.OSR);
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("tune");

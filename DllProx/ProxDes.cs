@@ -136,7 +136,7 @@ namespace DllProx
 
                 writer.WriteStartElement("convert");
                 writer.WriteAttributeString("TargetBaseLine", Convert.TargetBaseLine.ToString());
-                writer.WriteAttributeString("OSR", Convert.OSR.ToString());
+                writer.WriteAttributeString("OSR", Convert.OSR);
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("tune");
