@@ -45,10 +45,10 @@ namespace Utils
         // 下拉框选值改变后的回调方法
         private void Editor_SelectedValueChanged(object? sender, EventArgs e)
         {
-            if (sender is DataGridViewComboBoxEditingControl comboBoxUp)
+            if (sender is DataGridViewComboBoxEditingControl comboBox)
             {
                 // 取消事件注册
-                comboBoxUp.SelectedValueChanged -= this.Editor_SelectedValueChanged;
+                comboBox.SelectedValueChanged -= this.Editor_SelectedValueChanged;
             }
 
             // 立即结束编辑
