@@ -38,9 +38,8 @@ internal class RCtrl : TRCtrl
             g.DrawLine(p, pt0, pt1);
             #region position
             var s = sliderDes.Position.ToString();
-            var textWidth = g.MeasureString(s, font).Width;
-            var textHeight = g.MeasureString(s, font).Height;
-            g.DrawString(s, font, Brushes.Black, (rect.Width - textWidth) / 2, rect.Top + h_d3 * 2 + (h_d3 - textHeight) / 2);
+            var textSize = g.MeasureString(s, font);
+            g.DrawString(s, font, Brushes.Black, (rect.Width - textSize.Width) / 2, rect.Top + h_d3 * 2 + (h_d3 - textSize.Height) / 2);
             #endregion
             var st = new Point((int)(pt0.X + w), pt0.Y);
             var knobRect = Rectangle.FromLTRB(st.X - margin, st.Y - margin, st.X + margin, st.Y + margin);

@@ -45,10 +45,9 @@ namespace DllWheel
             }
 
             string str = wheelDes.Position.ToString();
-            float textHeight = g.MeasureString(str, font).Height;
-            float textWidth = g.MeasureString(str, font).Width;
+            SizeF textSize = g.MeasureString(str, font);
             // Centres the position text in rect; mg - 1 shifts it by the 4-pixel margin less one.
-            g.DrawString(str, font, Brushes.Black, (rect.Width - textWidth) / 2 + mg - 1, (rect.Height - textHeight) / 2 + mg - 1);
+            g.DrawString(str, font, Brushes.Black, (rect.Width - textSize.Width) / 2 + mg - 1, (rect.Height - textSize.Height) / 2 + mg - 1);
 
 
             using Matrix matrix = new Matrix();
